@@ -1,7 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using TaldeTec;
+using HitchLib;
 using TMPro;
 using UnityEngine;
 using UnityEngine.Tilemaps;

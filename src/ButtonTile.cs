@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-using TaldeTec;
+using HitchLib;
 using TMPro;
 using UnityEngine;
 using UnityEngine.Tilemaps;

@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-using TaldeTec;
+using HitchLib;
 using UnityEngine;
 
 public class ConditionalIcon : MonoBehaviour

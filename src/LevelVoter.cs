@@ -1,5 +1,5 @@
 using UnityEngine;
-using TaldeTec;
+using HitchLib;
 
 /// <summary>
 /// Sends a vote for the level currently open in the shared-level selector.

@@ -1,6 +1,6 @@
 using UnityEngine;
 using UnityEngine.Tilemaps;
-using TaldeTec;
+using HitchLib;
 using System.Collections;
 
 /// <summary>

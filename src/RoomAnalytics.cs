@@ -1,7 +1,7 @@
 using System.Collections;
 using UnityEngine;
 using UnityEngine.Networking;
-using TaldeTec;
+using HitchLib;
 
 /// <summary>
 /// Runs in edit mode too; every Unity callback that would start events or web requests first
@@ -98,7 +98,7 @@ public class RoomAnalytics : MonoBehaviour {
 	}
 
 	readonly static string UUID_TOKENS = "abcdefghijklmnopqrstuvwxyzABCDEFGHIJKLMNOPQRSTUVWXYZ0123456789";
-	public static readonly string API_URL = "https://game-stats.example/api/ld42_test.php";
+	public static readonly string API_URL = System.Environment.GetEnvironmentVariable("STATS_API_URL") ?? "https://game-stats.example/api/ld42_test.php";
 	public static string API_RETURN_VALUE = null;
 	public static bool API_SUCCESS = false;
 	public static string uuid = "";

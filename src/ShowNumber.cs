@@ -1,4 +1,4 @@
-using TaldeTec;
+using HitchLib;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;

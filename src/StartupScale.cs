@@ -1,4 +1,4 @@
-using TaldeTec;
+using HitchLib;
 using UnityEngine;
 
 public class StartupScale : MonoBehaviour

@@ -1,0 +1,69 @@
+using System;
+using System.Collections.Generic;
+using UnityEngine;
+using HitchLib;
+
+/// <summary>
+/// Adds score for each room entered the first time; the rooms visited are kept in visitedRooms.
+/// </summary>
+public class ScoreTracker : MonoBehaviour
+{
+    [Serializable]
+    public struct IntPair
+    {
+        public int x;
+        public int y;
+
+        public IntPair(int x, int y)
+        {
+            this.x = x;
+            this.y = y;
+        }
+    }
+
+    private class MethodEvent : IGameEventListener
+    {
+        private readonly Action method;
+        public MethodEvent(Action method)
+        {
+            this.method = method;
+        }
+        public void OnEventRaised()
+        {
+            method();
+        }
+    }
+
+    public static HashSet<IntPair> visitedRooms = new HashSet<IntPair>();
+
+    public GameEvent roomInitEvent;
+    public IntVariable score;
+    public IntVariable screenX;
+    public IntVariable screenY;
+    public int roomScore = 100;
+
+    private MethodEvent roomInitMethod;
+
+    void Awake()
+    {
+        roomInitMethod = new MethodEvent(RoomEntered);
+    }
+
+    void OnEnable()
+    {
+        roomInitEvent.RegisterListener(roomInitMethod);
+    }
+
+    void OnDisable()
+    {
+        roomInitEvent.UnregisterListener(roomInitMethod);
+    }
+
+    private void RoomEntered()
+    {
+        if (visitedRooms.Add(new IntPair(screenX, screenY)))
+        {
+            score.value += roomScore;
+        }
+    }
+}
