@@ -225,6 +225,7 @@ namespace UnityEngine {
             Time.deltaTime = deltaTime;
             Time.time += deltaTime;
             Time.frameCount++;
+            foreach (var map in Live<Tilemaps.Tilemap>()) { map.DrawPending(); }
             foreach (var b in Live<MonoBehaviour>()) {
                 if (b.enabled && !b.started && !b.destroyed) {
                     b.started = true;

@@ -48,6 +48,11 @@ namespace UnityEngine.Tilemaps {
         readonly Dictionary<Vector3Int, Sprite> sprites = new Dictionary<Vector3Int, Sprite>();
         readonly HashSet<Vector3Int> animated = new HashSet<Vector3Int>();
         readonly ITilemap view;
+        readonly HashSet<Vector3Int> pending = new HashSet<Vector3Int>();
+
+        internal void DrawPending() {
+            foreach (Vector3Int position in new List<Vector3Int>(pending)) { pending.Remove(position); Redraw(position); }
+        }
 
         public Tilemap() { view = new ITilemap(this); }
 
@@ -66,6 +71,8 @@ namespace UnityEngine.Tilemaps {
         }
 
         internal void Redraw(Vector3Int position) {
+            // A map not yet in a live scene is drawn when its scene is (scene tiles are painted before load).
+            if (gameObject == null || !gameObject.activeInHierarchy) { pending.Add(position); return; }
             TileBase tile = GetTile(position);
             sprites.Remove(position);
             animated.Remove(position);
