@@ -56,7 +56,7 @@ public static class Assets
 
     /// <summary>Every sound event with its clip, as the shared scene's SoundSystem plays them.</summary>
     public static readonly string[] sounds = {
-        "song", "move", "moveWater", "jumpWater", "fail", "death", "attack", "push", "getKey", "getRelic",
+        "song", "move", "moveWater", "jumpWater", "fail", "deathSound", "attack", "push", "getKey", "getRelic",
         "burn", "extinguish", "explode", "slime", "kick", "button", "breakSlime", "cursor", "mode",
         "changeTile", "placePlayer", "placeTerrain", "placeEntity", "placeError"
     };

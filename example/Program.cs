@@ -155,7 +155,9 @@ public static class Program
 
     static void Room(StringBuilder s)
     {
-        int rx = Assets.screenX.value, ry = Assets.screenY.value, w = Assets.SCREEN_WIDTH, h = Assets.SCREEN_HEIGHT;
+        // The room the camera shows: it sits at the room's centre.
+        int w = Assets.SCREEN_WIDTH, h = Assets.SCREEN_HEIGHT;
+        int rx = (int)Math.Floor(Assets.camera.value.position.x / w), ry = (int)Math.Floor(Assets.camera.value.position.y / h);
         s.AppendLine("room (" + rx + ", " + ry + ")");
         for (int y = h - 1; y >= 0; y--)
         {

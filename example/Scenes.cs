@@ -157,7 +157,7 @@ public static class Scenes
         p.playMoveWaterSound = Assets.Event("moveWater");
         p.playJumpWaterSound = Assets.Event("jumpWater");
         p.playFailSound = Assets.Event("fail");
-        p.playDeathSound = Assets.Event("death_sound");
+        p.playDeathSound = Assets.Event("deathSound");
         p.playAttackSound = Assets.Event("attack");
         foreach (var field in typeof(PlayerController).GetFields())
         {

@@ -59,6 +59,14 @@ public class ScoreTracker : MonoBehaviour
         roomInitEvent.UnregisterListener(roomInitMethod);
     }
 
+    /// <summary>
+    /// The room play starts in is not entered, so it scores nothing, now or later.
+    /// </summary>
+    void Start()
+    {
+        visitedRooms.Add(new IntPair(screenX, screenY));
+    }
+
     private void RoomEntered()
     {
         if (visitedRooms.Add(new IntPair(screenX, screenY)))

@@ -39,6 +39,12 @@ static class Play
     public static void Start(int scene, params string[] rows)
     {
         File.Delete(prefs);
+        Restart(scene, rows);
+    }
+
+    /// <summary>The scene again, keeping what PlayerPrefs hold.</summary>
+    public static void Restart(int scene, params string[] rows)
+    {
         Application.quitRequested = false;
         MenuManager.getMenuOpen = false;
         PublishedLevelSelector.currentLevelData = null;
@@ -82,6 +88,18 @@ static class Play
     public static string[] Sounds()
     {
         return Engine.Live<AudioSource>().First().played.Select(c => c.name).ToArray();
+    }
+
+    /// <summary>Two rooms side by side, joined by an open cell in the middle row.</summary>
+    public static string[] TwoRooms(string[] left, string[] right)
+    {
+        string[] rows = new string[9];
+        for (int i = 0; i < 9; i++)
+        {
+            rows[i] = left[i] + right[i];
+        }
+        rows[4] = rows[4].Substring(0, 15) + ".." + rows[4].Substring(17);
+        return rows;
     }
 
     public static void ClearSounds() => Engine.Live<AudioSource>().First().played.Clear();
