@@ -19,6 +19,9 @@ static class Play
 {
     public static StatsServer server;
     public static int port;
+    /// <summary>The requests the server stand-in took, one line each.</summary>
+    public static StringWriter requests = new StringWriter();
+    static TextWriter log = TextWriter.Synchronized(requests);
     public static string prefs = Path.Combine(Path.GetTempPath(), "game-tests-" + Environment.ProcessId + ".json");
 
     [ModuleInitializer]
@@ -28,7 +31,7 @@ static class Play
         probe.Start();
         port = ((IPEndPoint)probe.LocalEndpoint).Port;
         probe.Stop();
-        server = new StatsServer(port, null);
+        server = new StatsServer(port, log);
         server.Start();
         Environment.SetEnvironmentVariable("STATS_API_URL", "http://127.0.0.1:" + port + "/");
         Environment.SetEnvironmentVariable("PLAYER_PREFS", prefs);
@@ -78,6 +81,15 @@ static class Play
             Assert.True(DateTime.Now < end, "timed out");
             Engine.RunFrame(deltaTime);
             Thread.Sleep(2);
+        }
+    }
+
+    /// <summary>The analytics events the server recorded with this name.</summary>
+    public static System.Collections.Specialized.NameValueCollection[] Events(string name)
+    {
+        lock (server.levels)
+        {
+            return server.events.Where(e => e["event"] == name).ToArray();
         }
     }
 
