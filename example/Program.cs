@@ -128,9 +128,9 @@ public static class Program
         if (Live(Scenes.selector) && Scenes.texts.mainFader.alpha > 0)
         {
             var t = Scenes.texts;
-            if (t.prevFader.alpha > 0) { s.AppendLine("  " + t.prevTitle.text + " " + t.prevRating.text); }
-            s.AppendLine("> " + t.selectedTitle.text + " " + t.selectedRating.text);
-            if (t.nextFader.alpha > 0) { s.AppendLine("  " + t.nextTitle.text + " " + t.nextRating.text); }
+            if (t.prevFader.alpha > 0) { s.AppendLine("  " + Shown(t.prevTitle.text + " " + t.prevRating.text)); }
+            s.AppendLine("> " + Shown(t.selectedTitle.text + " " + t.selectedRating.text));
+            if (t.nextFader.alpha > 0) { s.AppendLine("  " + Shown(t.nextTitle.text + " " + t.nextRating.text)); }
         }
         AudioSource audio = Engine.Live<AudioSource>().FirstOrDefault();
         if (audio != null)
@@ -147,6 +147,9 @@ public static class Program
         }
         return s.ToString().TrimEnd();
     }
+
+    /// <summary>Rich text as it shows: without its tags.</summary>
+    static string Shown(string richText) => System.Text.RegularExpressions.Regex.Replace(richText, "<[^>]*>", "");
 
     static int Icons(ConditionalIcon icons)
     {
