@@ -8,20 +8,6 @@ public class EditorTests
 {
     static MenuController Open() => Engine.Live<MenuController>().FirstOrDefault();
 
-    /// <summary>Opens the default menu if none is, then picks the named option.</summary>
-    public static void Pick(string option)
-    {
-        if (Open() == null)
-        {
-            Play.Press("Escape");
-        }
-        while (Open().options[Open().selection].buttonText.name != option)
-        {
-            Play.Press("Down");
-        }
-        Play.Press("PlaceTile");
-    }
-
     static Vector2Int Cursor => new Vector2Int(Mathf.RoundToInt(Scenes.editor.transform.position.x), Mathf.RoundToInt(Scenes.editor.transform.position.y));
 
     static TileBase Terrain(int x, int y) => Scenes.terrain.GetTile(new Vector3Int(x, y, y));
@@ -97,19 +83,19 @@ public class EditorTests
         Play.Press("Right");
         Play.Press("Up");
         Play.Press("PlaceTile");
-        Pick("Test");
+        Play.Pick("Test");
         Assert.True(Scenes.hero.enabled);
         Assert.False(Scenes.editor.enabled);
         Play.Press("Right");
         Assert.Equal('B', Play.Cell(3, 1));
-        Pick("Edit");
+        Play.Pick("Edit");
         Assert.False(Scenes.hero.enabled);
         Assert.True(Scenes.editor.enabled);
         Assert.Equal(Assets.block, Scenes.entities.GetTile(new Vector3Int(2, 1, 1)));
         Assert.Null(Scenes.entities.GetTile(new Vector3Int(3, 1, 1)));
         Assert.Equal(new Vector3(1, 1, 1), Scenes.hero.transform.position);
         Scenes.playMode.enabled = false;
-        Pick("Test");
+        Play.Pick("Test");
         Assert.False(Scenes.hero.enabled);
     }
 
@@ -123,7 +109,7 @@ public class EditorTests
         Scenes.entities.SetTile(cells[2], Assets.redSlime);
         Scenes.entities.SetTile(cells[0], Assets.relic);
         Scenes.hero.transform.position = new Vector3(20, 12, 12);
-        Pick("Save");
+        Play.Pick("Save");
         string level = GUIUtility.systemCopyBuffer;
         Assert.Equal("The level has been saved to your clipboard.", Scenes.texts.alertMessage.text);
         Assert.Equal((3 * 16 * 9 * 4 * 2 + 7) / 8 + 2, System.Convert.FromBase64String(level).Length);
@@ -132,7 +118,7 @@ public class EditorTests
         Scenes.terrain.SetTile(cells[1], Assets.floor);
         Scenes.entities.SetTile(cells[2], null);
         Scenes.hero.transform.position = new Vector3(1, 1, 1);
-        Pick("Load");
+        Play.Pick("Load");
         Assert.Equal("The level has been loaded from your clipboard.", Scenes.texts.alertMessage.text);
         Assert.Equal(new Vector3(20, 12, 12), Scenes.hero.transform.position);
         Assert.Equal(Assets.door, Scenes.terrain.GetTile(cells[0]));
@@ -143,13 +129,13 @@ public class EditorTests
         Play.Press("PlaceTile");
 
         GUIUtility.systemCopyBuffer = "not a level";
-        Pick("Load");
+        Play.Pick("Load");
         Assert.Equal("There was an error loading the level from your clipboard.", Scenes.texts.alertMessage.text);
         Assert.Equal(Assets.water, Scenes.terrain.GetTile(cells[1]));
         Play.Press("PlaceTile");
 
         Scenes.terrain.SetTile(cells[1], null);
-        Pick("Save");
+        Play.Pick("Save");
         Assert.Equal("There was an error saving the level.", Scenes.texts.alertMessage.text);
         Assert.Equal("not a level", GUIUtility.systemCopyBuffer);
     }

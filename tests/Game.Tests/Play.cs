@@ -93,6 +93,22 @@ static class Play
         }
     }
 
+    static MenuController Open() => Engine.Live<MenuController>().FirstOrDefault();
+
+    /// <summary>Opens the default menu if none is, then picks the named option.</summary>
+    public static void Pick(string option)
+    {
+        if (Open() == null)
+        {
+            Play.Press("Escape");
+        }
+        while (Open().options[Open().selection].buttonText.name != option)
+        {
+            Play.Press("Down");
+        }
+        Play.Press("PlaceTile");
+    }
+
     public static char Cell(int x, int y) => Program.Cell(new Vector2Int(x, y));
 
     public static Vector2Int Hero => new Vector2Int(Mathf.RoundToInt(Scenes.hero.transform.position.x), Mathf.RoundToInt(Scenes.hero.transform.position.y));

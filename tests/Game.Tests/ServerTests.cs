@@ -14,7 +14,7 @@ public class ServerTests
         Play.server.Stop();
         try
         {
-            EditorTests.Pick("Publish");
+            Play.Pick("Publish");
             Assert.True(Scenes.serialization.alertMenu.options[0].disabled);
             Assert.Equal("Publishing, please wait...", Scenes.texts.alertMessage.text);
             Play.Press("PlaceTile");
@@ -27,7 +27,7 @@ public class ServerTests
             Play.server.Start();
         }
         Play.Press("PlaceTile");
-        EditorTests.Pick("Publish");
+        Play.Pick("Publish");
         Play.Until(() => !Scenes.serialization.alertMenu.options[0].disabled);
         Assert.Equal("The level has been published.", Scenes.texts.alertMessage.text);
         Assert.Contains(Play.server.levels, l => l.title == "Down, then up" && l.data.Length > 400);
@@ -59,10 +59,10 @@ public class ServerTests
         int before = Play.server.events.Count;
         foreach (string option in new[] { "Save", "Load", "Test", "Edit" })
         {
-            EditorTests.Pick(option);
+            Play.Pick(option);
             if (MenuManager.getMenuOpen) { Play.Press("PlaceTile"); }
         }
-        EditorTests.Pick("Quit");
+        Play.Pick("Quit");
         Play.Until(() => Application.quitRequested);
         string[] names = Play.server.events.Skip(before).Select(e => e["event"]).ToArray();
         Assert.Equal(new[] { "close", "edit", "load", "save", "test" }, names.Where(n => n != "start").Order());

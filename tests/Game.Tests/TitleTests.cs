@@ -122,9 +122,9 @@ public class TitleTests
         Play.Press("Right");
         Play.Press("Right");
         Assert.Equal('B', Play.Cell(5, 1));
-        EditorTests.Pick("Vote up");
-        EditorTests.Pick("Vote down");
-        EditorTests.Pick("Vote up");
+        Play.Pick("Vote up");
+        Play.Pick("Vote down");
+        Play.Pick("Vote up");
         Play.Until(() => Play.server.levels.First(l => l.id == id).up == 2 && Play.server.levels.First(l => l.id == id).down == 1);
         Assert.Equal("playModeMenu", Scenes.menuManager.menus[Scenes.menuManager.defaultMenu].name);
     }
