@@ -31,8 +31,6 @@ namespace UnityEngine {
             }
         }
 
-        public Color[] GetPixels() => GetPixels(0, 0, width, height);
-
         public Color[] GetPixels(int x, int y, int blockWidth, int blockHeight) {
             Color[] block = new Color[blockWidth * blockHeight];
             for (int j = 0; j < blockHeight; j++) {
@@ -65,9 +63,8 @@ namespace UnityEngine {
     public enum ParticleSystemGradientMode { Color, Gradient, TwoColors, TwoGradients, RandomColor }
 
     public class ParticleSystem : Component {
-        /// <summary>Particles emitted so far, and where the last burst was.</summary>
+        /// <summary>Particles emitted so far.</summary>
         public int emitted;
-        public Vector3 lastPosition;
         public MinMaxGradient startColor;
         Vector3 shapePosition;
 
@@ -92,7 +89,6 @@ namespace UnityEngine {
 
         public void Emit(int count) {
             emitted += count;
-            lastPosition = shapePosition;
         }
     }
 

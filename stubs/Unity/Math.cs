@@ -87,5 +87,5 @@ namespace UnityEngine {
         public static int Range(int min, int max) => random.Next(min, max);
     }
 
-    public enum KeyCode { None, Alpha2, Alpha4, Keypad2, Keypad4 }
+    public enum KeyCode { Alpha2, Alpha4, Keypad2, Keypad4 }
 }

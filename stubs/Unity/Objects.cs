@@ -15,7 +15,9 @@ namespace UnityEngine {
             // Only blank GameObjects (icons) are instantiated: a new one with the same name.
             if (original is GameObject go) {
                 var copy = new GameObject(go.name + "(Clone)");
+                copy.scene = parent.gameObject.scene;
                 copy.transform.SetParent(parent);
+                copy.SetActive(true);
                 return copy as T;
             }
             throw new NotSupportedException("Instantiate of " + typeof(T).Name);
@@ -116,7 +118,6 @@ namespace UnityEngine {
                 }
             }
         }
-        public bool isActiveAndEnabled => isEnabled && gameObject != null && gameObject.activeInHierarchy;
     }
 
     public class MonoBehaviour : Behaviour {

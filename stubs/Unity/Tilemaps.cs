@@ -46,7 +46,6 @@ namespace UnityEngine.Tilemaps {
     public class Tilemap : Component {
         readonly Dictionary<Vector3Int, TileBase> tiles = new Dictionary<Vector3Int, TileBase>();
         readonly Dictionary<Vector3Int, Sprite> sprites = new Dictionary<Vector3Int, Sprite>();
-        readonly HashSet<Vector3Int> animated = new HashSet<Vector3Int>();
         readonly ITilemap view;
         readonly HashSet<Vector3Int> pending = new HashSet<Vector3Int>();
 
@@ -75,19 +74,13 @@ namespace UnityEngine.Tilemaps {
             if (gameObject == null || !gameObject.activeInHierarchy) { pending.Add(position); return; }
             TileBase tile = GetTile(position);
             sprites.Remove(position);
-            animated.Remove(position);
             if (tile == null) { return; }
             TileData data = new TileData { color = Color.white };
             tile.GetTileData(position, view, ref data);
             if (data.sprite != null) { sprites[position] = data.sprite; }
-            TileAnimationData anim = new TileAnimationData();
-            if (tile.GetTileAnimationData(position, view, ref anim)) { animated.Add(position); }
         }
 
         /// <summary>Host: the sprite a cell shows, or null.</summary>
         public Sprite GetSprite(Vector3Int position) => sprites.TryGetValue(position, out Sprite s) ? s : null;
-
-        /// <summary>Host: whether the cell plays a tile animation.</summary>
-        public bool IsAnimated(Vector3Int position) => animated.Contains(position);
     }
 }

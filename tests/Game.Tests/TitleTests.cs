@@ -135,10 +135,10 @@ public class TitleTests
         Play.Start(Scenes.TITLE);
         Sprite[] atlas = (Sprite[])typeof(WangTile).GetField("atlas", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(Assets.wang);
         Assert.Equal(47, atlas.Where(s => s != null).Distinct().Count());
-        Assert.Equal(47, atlas.Select(s => string.Join(",", s.texture.GetPixels().Select(c => c.r))).Distinct().Count());
+        Assert.Equal(47, atlas.Select(s => string.Join(",", s.texture.GetPixels(0, 0, 32, 32).Select(c => c.r))).Distinct().Count());
         // (2, 2) is the inner corner at the left of the hollow row: wall above, left and below.
         Sprite shown = Scenes.background.GetSprite(new Vector3Int(2, 2, 0));
-        Color Piece(Sprite piece) => piece.texture.GetPixels()[0];
+        Color Piece(Sprite piece) => piece.texture.GetPixels(0, 0, 1, 1)[0];
         Color Quadrant(int x, int y) => shown.texture.GetPixels(x, y, 16, 16)[0];
         Assert.Equal(Piece(Assets.wang.topLeft_TLC_n), Quadrant(0, 16));
         Assert.Equal(Piece(Assets.wang.topRight_T_R), Quadrant(16, 16));
