@@ -42,10 +42,10 @@ public static class Scenes
     public static MenuManager menuManager;
     public static PublishedLevelSelector selector;
     public static RoomAnalytics analytics;
-    public static TMP_Texts texts = new TMP_Texts();
+    public static SceneTexts texts = new SceneTexts();
     public static Tilemap background;
 
-    public class TMP_Texts
+    public class SceneTexts
     {
         public TextMeshProUGUI levelName, alertTitle, alertMessage;
         public Text status, score;
