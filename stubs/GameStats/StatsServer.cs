@@ -52,14 +52,20 @@ namespace GameStats {
             while (listener.IsListening) {
                 HttpListenerContext context;
                 try { context = listener.GetContext(); } catch (Exception) { return; }
-                string body = new StreamReader(context.Request.InputStream).ReadToEnd();
-                string reply;
-                lock (levels) { reply = Answer(HttpUtility.ParseQueryString(body)); }
-                log?.WriteLine(body + " -> " + reply.Replace("\n", " / "));
-                byte[] bytes = Encoding.UTF8.GetBytes(reply);
-                context.Response.ContentType = "text/plain; charset=utf-8";
-                context.Response.OutputStream.Write(bytes, 0, bytes.Length);
-                context.Response.Close();
+                try {
+                    string body = new StreamReader(context.Request.InputStream).ReadToEnd();
+                    string reply;
+                    lock (levels) { reply = Answer(HttpUtility.ParseQueryString(body)); }
+                    log?.WriteLine(body + " -> " + reply.Replace("\n", " / "));
+                    byte[] bytes = Encoding.UTF8.GetBytes(reply);
+                    context.Response.ContentType = "text/plain; charset=utf-8";
+                    context.Response.OutputStream.Write(bytes, 0, bytes.Length);
+                    context.Response.Close();
+                } catch (Exception e) when (e is HttpListenerException || e is IOException) {
+                    // the sender left early: only its own request is lost
+                    log?.WriteLine("sender left: " + e.Message);
+                    context.Response.Abort();
+                }
             }
         }
 
