@@ -207,5 +207,5 @@ public static class Program
         return Assets.legend.TryGetValue(terrain, out char t) ? t : '?';
     }
 
-    static Vector2Int Pos(Transform t) => new Vector2Int(Mathf.RoundToInt(t.position.x), Mathf.RoundToInt(t.position.y));
+    public static Vector2Int Pos(Transform t) => new Vector2Int(Mathf.RoundToInt(t.position.x), Mathf.RoundToInt(t.position.y));
 }

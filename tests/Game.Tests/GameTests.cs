@@ -128,7 +128,7 @@ public class GameTests
     {
         Play.Start(Scenes.GAME, Play.Room("@_|"));
         PlayerController.DeathType seen = PlayerController.DeathType.UNKNOWN;
-        Listener death = new Listener(() => seen = PlayerController.deathType);
+        PublishedLevelSelector.MethodEvent death = new PublishedLevelSelector.MethodEvent(() => seen = PlayerController.deathType);
         Assets.Event("death").RegisterListener(death);
         Play.Press("Right");
         Play.Press("Right");
@@ -164,11 +164,4 @@ public class GameTests
         Play.Press("Left");
         Assert.Equal(new[] { "move", "song" }, Play.Sounds());
     }
-}
-
-class Listener : HitchLib.IGameEventListener
-{
-    readonly System.Action action;
-    public Listener(System.Action action) { this.action = action; }
-    public void OnEventRaised() { action(); }
 }

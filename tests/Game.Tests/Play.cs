@@ -111,7 +111,7 @@ static class Play
 
     public static char Cell(int x, int y) => Program.Cell(new Vector2Int(x, y));
 
-    public static Vector2Int Hero => new Vector2Int(Mathf.RoundToInt(Scenes.hero.transform.position.x), Mathf.RoundToInt(Scenes.hero.transform.position.y));
+    public static Vector2Int Hero => Program.Pos(Scenes.hero.transform);
 
     public static string[] Sounds()
     {

@@ -10,7 +10,7 @@ public class ProgressTests
     {
         Play.Start(Scenes.GAME, Play.Room("@B#", "", "b"));
         PlayerController.DeathType seen = PlayerController.DeathType.UNKNOWN;
-        Listener death = new Listener(() => seen = PlayerController.deathType);
+        PublishedLevelSelector.MethodEvent death = new PublishedLevelSelector.MethodEvent(() => seen = PlayerController.deathType);
         Assets.Event("death").RegisterListener(death);
         Play.Press("Right");
         Assert.Equal(new[] { ':', ':', 'b', '.' }, new[] { Play.Cell(1, 6), Play.Cell(2, 5), Play.Cell(1, 5), Play.Cell(3, 5) });
