@@ -29,6 +29,8 @@ public class SoundSystem : MonoBehaviour
     /// </summary>
     private HashSet<AudioClip> pooledSounds = new HashSet<AudioClip>();
 
+    private List<(GameEvent, MethodEvent)> listeners = new List<(GameEvent, MethodEvent)>();
+
     private float codeCooldown;
     private bool specialMode;
     
@@ -39,7 +41,7 @@ public class SoundSystem : MonoBehaviour
         {
             // The lambda captures this struct copy, so editing soundEffects after Awake does not
             // change what plays.
-            sfx.gameEvent.RegisterListener(new MethodEvent(() =>
+            MethodEvent listener = new MethodEvent(() =>
             {
                 if (sfx.poolEffect)
                 {
@@ -75,7 +77,20 @@ public class SoundSystem : MonoBehaviour
                         }
                     }
                 }
-            }));
+            });
+            sfx.gameEvent.RegisterListener(listener);
+            listeners.Add((sfx.gameEvent, listener));
+        }
+    }
+
+    /// <summary>
+    /// The event assets outlive this object, so what Awake registered leaves them with it.
+    /// </summary>
+    void OnDestroy()
+    {
+        foreach ((GameEvent gameEvent, MethodEvent listener) in listeners)
+        {
+            gameEvent.UnregisterListener(listener);
         }
     }
 
@@ -105,8 +120,9 @@ public class SoundSystem : MonoBehaviour
                 codeCooldown = 0;
                 AudioClip testClip = null;
                 // Keeps picking random entries until one has a clip for the new mode; if no entry
-                // has one, this loop never ends.
-                while(testClip == null)
+                // has one, nothing plays.
+                bool hasClip = System.Array.Exists(soundEffects, s => (specialMode ? s.secretSound : s.realSound) != null);
+                while(hasClip && testClip == null)
                 {
                     if (specialMode)
                     {
@@ -117,7 +133,10 @@ public class SoundSystem : MonoBehaviour
                         testClip = soundEffects[Random.Range(0, soundEffects.Length)].realSound;
                     }
                 }
-                audioSource.PlayOneShot(testClip);
+                if (hasClip)
+                {
+                    audioSource.PlayOneShot(testClip);
+                }
             }
         }
     }

@@ -95,10 +95,11 @@ namespace UnityEngine {
     public class AudioClip : Object { }
 
     public class AudioSource : Component {
-        /// <summary>Every clip played, in order.</summary>
+        /// <summary>Every clip played, in order; a destroyed source throws, as in Unity.</summary>
         public readonly List<AudioClip> played = new List<AudioClip>();
         public void PlayOneShot(AudioClip clip) {
-            if (!destroyed) { played.Add(clip); }
+            if (destroyed) { throw new System.InvalidOperationException("The AudioSource " + name + " has been destroyed"); }
+            played.Add(clip);
         }
     }
 

@@ -93,7 +93,10 @@ namespace UnityEngine {
             if (destroyed) { return; }
             SetActive(false);
             destroyed = true;
-            foreach (var c in components) { c.destroyed = true; }
+            foreach (var c in components) {
+                if (c is Behaviour b && b.awakened) { Engine.Call(b, "OnDestroy"); }
+                c.destroyed = true;
+            }
             Engine.objects.Remove(this);
         }
     }

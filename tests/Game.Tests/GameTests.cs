@@ -163,5 +163,18 @@ public class GameTests
         Play.ClearSounds();
         Play.Press("Left");
         Assert.Equal(new[] { "move", "song" }, Play.Sounds());
+
+        // The event assets outlive a scene; the sound system destroyed with it leaves them.
+        Play.Restart(Scenes.GAME, Play.Room("@"));
+        Play.Press("Right");
+        Assert.Equal(new[] { "move", "song" }, Play.Sounds());
+
+        // With no clip for the new mode the code still swaps, and nothing plays.
+        SoundSystem sounds = Engine.Live<SoundSystem>().First();
+        sounds.soundEffects = sounds.soundEffects.Select(e => { e.secretSound = null; return e; }).ToArray();
+        Play.Press("Alpha4");
+        Play.ClearSounds();
+        Assert.True(System.Threading.Tasks.Task.Run(() => Play.Press("Alpha2")).Wait(5000));
+        Assert.Empty(Play.Sounds());
     }
 }
