@@ -95,13 +95,13 @@ public class WorldSerialization : MonoBehaviour
 
         // A level picked from the published list skips the editor. On success it opens in play
         // mode, the alert's first option leads to mainMenu, and the play mode manager is disabled.
-        // The static is cleared either way so it is not picked up again. fixedLevel keeps the
-        // string for DoSave.
+        // The static is cleared either way so it is not picked up again. On success fixedLevel
+        // keeps the string for DoSave.
         if (PublishedLevelSelector.currentLevelData != null)
         {
-            fixedLevel = PublishedLevelSelector.currentLevelData;
-            if (Deserialize(fixedLevel))
+            if (Deserialize(PublishedLevelSelector.currentLevelData))
             {
+                fixedLevel = PublishedLevelSelector.currentLevelData;
                 menuManager.defaultMenu = playModeMenuIndex;
                 alertMenu.options[0].showMenu = mainMenu;
                 alertMenu.options[0].closeMenu = false;

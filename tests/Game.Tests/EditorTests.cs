@@ -138,5 +138,13 @@ public class EditorTests
         Play.Pick("Save");
         Assert.Equal("There was an error saving the level.", Scenes.texts.alertMessage.text);
         Assert.Equal("not a level", GUIUtility.systemCopyBuffer);
+
+        // A shared level that can't be read opens the editor as usual; Save copies what is built.
+        PublishedLevelSelector.currentLevelData = "not a level either";
+        Scenes.Start(Scenes.EDITOR);
+        Play.Frames(3);
+        Assert.True(Scenes.editor.enabled);
+        Play.Pick("Save");
+        Assert.Equal(level.Length, GUIUtility.systemCopyBuffer.Length);
     }
 }
