@@ -229,6 +229,7 @@ public class PlayerController : MonoBehaviour {
 						// consulted.
 						pos = savePos;
 						transform.position = Vec2To3(pos);
+						getPlayerPos = pos;
 						break;
 					case KeyType.UP:
 						pos.y += 1;
@@ -453,5 +454,6 @@ public class PlayerController : MonoBehaviour {
 		shadow.enabled = true;
 		deathSlime.enabled = false;
 		transform.position = Vec2To3(savePos);
+		getPlayerPos = savePos;
 	}
 }

@@ -201,11 +201,12 @@ public class RoomAnalytics : MonoBehaviour {
 
 	/// <summary>
 	/// Up to 10 posts; a network error waits 5 s, an HTTP error or any reply other than "OKAY"
-	/// waits 1 s. API_SUCCESS is shared by all running requests, so concurrent calls overwrite each
-	/// other's result.
+	/// waits 1 s. Each request retries on its own result; API_SUCCESS, shared by all of them, is
+	/// left with the result of the last to finish.
 	/// </summary>
 	public IEnumerator API_SendMessage(WWWForm postData) {
 		API_SUCCESS = false;
+		bool success = false;
 		int tries = 0;
 		UnityWebRequest www;
 		do {
@@ -220,9 +221,10 @@ public class RoomAnalytics : MonoBehaviour {
 			} else if(www.isHttpError || www.downloadHandler.text.Trim() != "OKAY") {
 				yield return new WaitForSeconds(1.0f);
 			} else {
-				API_SUCCESS = true;
+				success = true;
 			}
-		} while(!API_SUCCESS && tries < 10);
+		} while(!success && tries < 10);
+		API_SUCCESS = success;
 		Debug.Log(www.downloadHandler.text);
 	}
 
@@ -232,6 +234,7 @@ public class RoomAnalytics : MonoBehaviour {
 	public IEnumerator API_GetData(WWWForm postData) {
 		API_SUCCESS = false;
 		API_RETURN_VALUE = null;
+		bool success = false;
 		int tries = 0;
 		UnityWebRequest www;
 		do {
@@ -246,9 +249,10 @@ public class RoomAnalytics : MonoBehaviour {
 			} else if(www.isHttpError) {
 				yield return new WaitForSeconds(1.0f);
 			} else {
-				API_SUCCESS = true;
+				success = true;
 			}
-		} while(!API_SUCCESS && tries < 10);
+		} while(!success && tries < 10);
+		API_SUCCESS = success;
 		if(API_SUCCESS) {
 			API_RETURN_VALUE = www.downloadHandler.text;
 		}

@@ -487,8 +487,8 @@ public class WangTile : TileBase {
 
     /// <summary>
     /// Makes one sprite per look by rendering the first mask found for each index. An index can
-    /// reappear later in the scan. It is then rebuilt from another mask that differs only in
-    /// ignored diagonal bits, so it looks the same.
+    /// reappear later in the scan, from another mask that differs only in ignored diagonal bits,
+    /// so the sprite already made is kept.
     /// </summary>
     private void UpdateAtlas () {
         int atlasIndex = 0;
@@ -497,7 +497,9 @@ public class WangTile : TileBase {
         int i = 0;
         while (i < 256) {
             atlasIndex = atlasLookup[i];
-            atlas[atlasIndex] = MakeSprite(i);
+            if (atlas[atlasIndex] == null) {
+                atlas[atlasIndex] = MakeSprite(i);
+            }
 
             // Skips the run of masks that share the index just built.
             while (i < 256 && atlasLookup[i] == atlasIndex) {
