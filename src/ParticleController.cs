@@ -22,7 +22,7 @@ public class ParticleController : MonoBehaviour
 
         ParticleSystem.ShapeModule particleShape = instance.particles.shape;
         // Offset centres the burst in the tile and moves it forward in z.
-        particleShape.position = (Vector3) Vec2To3(pos) + new Vector3(0.5f, 0.5f, -5);
+        particleShape.position = Vec2To3(pos) + new Vector3(0.5f, 0.5f, -5);
 
         instance.particles.Emit(count);
     }

@@ -35,7 +35,7 @@ public class ProgressTracker : MonoBehaviour
     {
         // Saving only on a change avoids writing PlayerPrefs every frame; key count is not watched
         // or saved.
-        if((int)score != trackScore || (int)relicCount != trackRelics)
+        if(score != trackScore || relicCount != trackRelics)
         {
             trackScore = score;
             trackRelics = relicCount;

@@ -81,7 +81,7 @@ public class PushBlockTile : Tile, IWorldTile, ISlimeable
             Vector2Int targetPos = tilePos + dir;
             // Integer division gives the screen index, so a block is never pushed onto another
             // screen; e.g. width 16, x 15 to 16 is blocked.
-            if(targetPos.x / (int)screenWidth == tilePos.x / (int)screenWidth && targetPos.y / (int)screenHeight == tilePos.y / (int)screenHeight)
+            if(targetPos.x / screenWidth == tilePos.x / screenWidth && targetPos.y / screenHeight == tilePos.y / screenHeight)
             {
                 if(TryMove(tilemap, targetPos))
                 {
@@ -105,51 +105,51 @@ public class PushBlockTile : Tile, IWorldTile, ISlimeable
     {
         // Each modulo check keeps the target on the same screen; e.g. height 12, y 11 gives
         // (11+1)%12 = 0, so up is skipped. It assumes non-negative coordinates.
-        if((tilePos.y + 1) % (int)screenHeight > 0 && TryMove(tilemap, tilePos + TOP))
+        if((tilePos.y + 1) % screenHeight > 0 && TryMove(tilemap, tilePos + TOP))
         {
             tilemap.SetTile(Vec2To3(tilePos), null);
         }
-        else if((tilePos.x + 1) % (int)screenWidth > 0 && TryMove(tilemap, tilePos + RIGHT))
+        else if((tilePos.x + 1) % screenWidth > 0 && TryMove(tilemap, tilePos + RIGHT))
         {
             tilemap.SetTile(Vec2To3(tilePos), null);
         }
-        else if(tilePos.y % (int)screenHeight > 0 && TryMove(tilemap, tilePos + BOTTOM))
+        else if(tilePos.y % screenHeight > 0 && TryMove(tilemap, tilePos + BOTTOM))
         {
             tilemap.SetTile(Vec2To3(tilePos), null);
         }
-        else if(tilePos.x % (int)screenWidth > 0 && TryMove(tilemap, tilePos + LEFT))
+        else if(tilePos.x % screenWidth > 0 && TryMove(tilemap, tilePos + LEFT))
         {
             tilemap.SetTile(Vec2To3(tilePos), null);
         }
-        else if((tilePos.y + 1) % (int)screenHeight > 0 && (tilePos.y + 2) % (int)screenHeight > 0 && TryMove(tilemap, tilePos + TOP + TOP))
+        else if((tilePos.y + 1) % screenHeight > 0 && (tilePos.y + 2) % screenHeight > 0 && TryMove(tilemap, tilePos + TOP + TOP))
         {
             tilemap.SetTile(Vec2To3(tilePos), null);
         }
-        else if((tilePos.y + 1) % (int)screenHeight > 0 && (tilePos.x + 1) % (int)screenWidth > 0 && TryMove(tilemap, tilePos + TOP + RIGHT))
+        else if((tilePos.y + 1) % screenHeight > 0 && (tilePos.x + 1) % screenWidth > 0 && TryMove(tilemap, tilePos + TOP + RIGHT))
         {
             tilemap.SetTile(Vec2To3(tilePos), null);
         }
-        else if((tilePos.x + 1) % (int)screenWidth > 0 && (tilePos.x + 2) % (int)screenWidth > 0 && TryMove(tilemap, tilePos + RIGHT + RIGHT))
+        else if((tilePos.x + 1) % screenWidth > 0 && (tilePos.x + 2) % screenWidth > 0 && TryMove(tilemap, tilePos + RIGHT + RIGHT))
         {
             tilemap.SetTile(Vec2To3(tilePos), null);
         }
-        else if(tilePos.y % (int)screenHeight > 0 && (tilePos.x + 1) % (int)screenWidth > 0 && TryMove(tilemap, tilePos + BOTTOM + RIGHT))
+        else if(tilePos.y % screenHeight > 0 && (tilePos.x + 1) % screenWidth > 0 && TryMove(tilemap, tilePos + BOTTOM + RIGHT))
         {
             tilemap.SetTile(Vec2To3(tilePos), null);
         }
-        else if(tilePos.y % (int)screenHeight > 0 && (tilePos.y - 1) % (int)screenHeight > 0 && TryMove(tilemap, tilePos + BOTTOM + BOTTOM))
+        else if(tilePos.y % screenHeight > 0 && (tilePos.y - 1) % screenHeight > 0 && TryMove(tilemap, tilePos + BOTTOM + BOTTOM))
         {
             tilemap.SetTile(Vec2To3(tilePos), null);
         }
-        else if(tilePos.y % (int)screenHeight > 0 && tilePos.x % (int)screenWidth > 0 && TryMove(tilemap, tilePos + BOTTOM + LEFT))
+        else if(tilePos.y % screenHeight > 0 && tilePos.x % screenWidth > 0 && TryMove(tilemap, tilePos + BOTTOM + LEFT))
         {
             tilemap.SetTile(Vec2To3(tilePos), null);
         }
-        else if(tilePos.x % (int)screenWidth > 0 && (tilePos.x - 1) % (int)screenWidth > 0 && TryMove(tilemap, tilePos + LEFT + LEFT))
+        else if(tilePos.x % screenWidth > 0 && (tilePos.x - 1) % screenWidth > 0 && TryMove(tilemap, tilePos + LEFT + LEFT))
         {
             tilemap.SetTile(Vec2To3(tilePos), null);
         }
-        else if((tilePos.y + 1) % (int)screenHeight > 0 && tilePos.x % (int)screenWidth > 0 && TryMove(tilemap, tilePos + TOP + LEFT))
+        else if((tilePos.y + 1) % screenHeight > 0 && tilePos.x % screenWidth > 0 && TryMove(tilemap, tilePos + TOP + LEFT))
         {
             tilemap.SetTile(Vec2To3(tilePos), null);
         }

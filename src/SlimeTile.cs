@@ -82,7 +82,7 @@ public class SlimeTile : Tile, IWorldTile
         foreach (Vector2Int step in NEIGHBOURS)
         {
             Vector2Int target = tilePos + step;
-            if (target.x / (int)screenWidth != tilePos.x / (int)screenWidth || target.y / (int)screenHeight != tilePos.y / (int)screenHeight)
+            if (target.x / screenWidth != tilePos.x / screenWidth || target.y / screenHeight != tilePos.y / screenHeight)
             {
                 continue;
             }

@@ -459,8 +459,8 @@ public class WorldSerialization : MonoBehaviour
         {
             int index = 0;
             byte[] buffer = Convert.FromBase64String(levelData);      
-            int startingX = (int)ReadBits(buffer, ref index, 8);
-            int startingY = (int)ReadBits(buffer, ref index, 8);
+            int startingX = ReadBits(buffer, ref index, 8);
+            int startingY = ReadBits(buffer, ref index, 8);
             int i = 0;
             
             TileBase[] newTerrain = new TileBase[screenWidth * screenHeight * worldWidth * worldHeight];
