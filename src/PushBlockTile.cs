@@ -190,13 +190,13 @@ public class PushBlockTile : Tile, IWorldTile, ISlimeable
 
     private bool GetOpen(Tilemap tilemap, Vector2Int targetPos)
     {
-        Vector3Int min3i = Vec2To3(targetPos);
-        IWorldTile targetTile = tilemap.GetTile(min3i) as IWorldTile;
+        Vector3Int tile3 = Vec2To3(targetPos);
+        IWorldTile targetTile = tilemap.GetTile(tile3) as IWorldTile;
         // A cell counts as free when it has no entity or only a slime bud, and the terrain there
         // is open and not water.
         if(targetTile == null || (targetTile is SlimeTile && ((SlimeTile)targetTile).isBud))
         {
-            targetTile = terrainMap.value.GetTile(min3i) as IWorldTile;
+            targetTile = terrainMap.value.GetTile(tile3) as IWorldTile;
             if(targetTile != null && targetTile.GetEntityCollision(targetPos) == EntityCollision.OPEN && targetTile.GetMaterial(targetPos) != TileMaterial.WATER)
             {
                 return true;

@@ -105,18 +105,18 @@ public class WangTile : TileBase {
                 atlasLookup[j++] = atlasIndex;
                 atlasLookup[j++] = atlasIndex;
 
-                // Despite their names, each flag tests a pair of edges, meaning that corner is
-                // enclosed: t = T+L (top-left), l = T+R (top-right), r = L+B (bottom-left), b =
-                // R+B (bottom-right). Only then does that corner's diagonal bit (8, 4, 2, 1)
+                // Each flag tests a pair of edges, meaning that corner is enclosed, named as in
+                // MakeSprite: tlc = T+L (top-left), trc = T+R (top-right), blc = L+B (bottom-left),
+                // brc = R+B (bottom-right). Only then does that corner's diagonal bit (8, 4, 2, 1)
                 // matter.
-                bool t = (i & 192) == 192;
-                bool l = (i & 160) == 160;
-                bool r = (i & 80) == 80;
-                bool b = (i & 48) == 48;
+                bool tlc = (i & 192) == 192;
+                bool trc = (i & 160) == 160;
+                bool blc = (i & 80) == 80;
+                bool brc = (i & 48) == 48;
 
                 // One enclosed corner gives 2 looks. Entries with that diagonal bit set get
                 // atlasIndex + 1. Example: mask 200 = T|L|TL takes i = 192, offset 8.
-                if (t && !l && !r && !b) {
+                if (tlc && !trc && !blc && !brc) {
                     atlasLookup[i + 8 ] = atlasIndex + 1;
                     atlasLookup[i + 9]  = atlasIndex + 1;
                     atlasLookup[i + 10] = atlasIndex + 1;
@@ -127,7 +127,7 @@ public class WangTile : TileBase {
                     atlasLookup[i + 15] = atlasIndex + 1;
 
                     atlasIndex += 1;
-                } else if (!t && l && !r && !b) {
+                } else if (!tlc && trc && !blc && !brc) {
                     atlasLookup[i + 4]  = atlasIndex + 1;
                     atlasLookup[i + 5]  = atlasIndex + 1;
                     atlasLookup[i + 6]  = atlasIndex + 1;
@@ -138,7 +138,7 @@ public class WangTile : TileBase {
                     atlasLookup[i + 15] = atlasIndex + 1;
 
                     atlasIndex += 1;
-                } else if (!t && !l && r && !b) {
+                } else if (!tlc && !trc && blc && !brc) {
                     atlasLookup[i + 2]  = atlasIndex + 1;
                     atlasLookup[i + 3]  = atlasIndex + 1;
                     atlasLookup[i + 6]  = atlasIndex + 1;
@@ -149,7 +149,7 @@ public class WangTile : TileBase {
                     atlasLookup[i + 15] = atlasIndex + 1;
 
                     atlasIndex += 1;
-                } else if (!t && !l && !r && b) {
+                } else if (!tlc && !trc && !blc && brc) {
                     atlasLookup[i + 1]  = atlasIndex + 1;
                     atlasLookup[i + 3]  = atlasIndex + 1;
                     atlasLookup[i + 5]  = atlasIndex + 1;
@@ -160,7 +160,7 @@ public class WangTile : TileBase {
                     atlasLookup[i + 15] = atlasIndex + 1;
 
                     atlasIndex += 1;
-                } else if (t && l && !r && !b) {
+                } else if (tlc && trc && !blc && !brc) {
                     atlasLookup[i + 4]  = atlasIndex + 1;
                     atlasLookup[i + 5]  = atlasIndex + 1;
                     atlasLookup[i + 6]  = atlasIndex + 1;
@@ -177,7 +177,7 @@ public class WangTile : TileBase {
                     atlasLookup[i + 15] = atlasIndex + 3;
 
                     atlasIndex += 3;
-                } else if (t && !l && r && !b) {
+                } else if (tlc && !trc && blc && !brc) {
                     atlasLookup[i + 2]  = atlasIndex + 1;
                     atlasLookup[i + 3]  = atlasIndex + 1;
                     atlasLookup[i + 6]  = atlasIndex + 1;
@@ -194,7 +194,7 @@ public class WangTile : TileBase {
                     atlasLookup[i + 15] = atlasIndex + 3;
 
                     atlasIndex += 3;
-                } else if (t && !l && !r && b) {
+                } else if (tlc && !trc && !blc && brc) {
                     atlasLookup[i + 1]  = atlasIndex + 1;
                     atlasLookup[i + 3]  = atlasIndex + 1;
                     atlasLookup[i + 5]  = atlasIndex + 1;
@@ -211,7 +211,7 @@ public class WangTile : TileBase {
                     atlasLookup[i + 15] = atlasIndex + 3;
 
                     atlasIndex += 3;
-                } else if (!t && l && r && !b) {
+                } else if (!tlc && trc && blc && !brc) {
                     atlasLookup[i + 2]  = atlasIndex + 1;
                     atlasLookup[i + 3]  = atlasIndex + 1;
 
@@ -231,7 +231,7 @@ public class WangTile : TileBase {
                     atlasLookup[i + 15] = atlasIndex + 3;
 
                     atlasIndex += 3;
-                } else if (!t && l && !r && b) {
+                } else if (!tlc && trc && !blc && brc) {
                     atlasLookup[i + 1]  = atlasIndex + 1;
                     atlasLookup[i + 3]  = atlasIndex + 1;
 
@@ -251,7 +251,7 @@ public class WangTile : TileBase {
                     atlasLookup[i + 15] = atlasIndex + 3;
 
                     atlasIndex += 3;
-                } else if (!t && !l && r && b) {
+                } else if (!tlc && !trc && blc && brc) {
                     atlasLookup[i + 1] = atlasIndex + 1;
 
                     atlasLookup[i + 2] = atlasIndex + 2;
@@ -277,7 +277,7 @@ public class WangTile : TileBase {
                     atlasLookup[i + 15] = atlasIndex + 3;
 
                     atlasIndex += 3;
-                } else if (t && l && r && !b) {
+                } else if (tlc && trc && blc && !brc) {
                     atlasLookup[i + 2]  = atlasIndex + 1;
                     atlasLookup[i + 3]  = atlasIndex + 1;
 
@@ -300,7 +300,7 @@ public class WangTile : TileBase {
                     atlasLookup[i + 15] = atlasIndex + 7;
 
                     atlasIndex += 7;
-                } else if (t && l && !r && b) {
+                } else if (tlc && trc && !blc && brc) {
                     atlasLookup[i + 1]  = atlasIndex + 1;
                     atlasLookup[i + 3]  = atlasIndex + 1;
 
@@ -323,7 +323,7 @@ public class WangTile : TileBase {
                     atlasLookup[i + 15] = atlasIndex + 7;
 
                     atlasIndex += 7;
-                } else if (t && !l && r && b) {
+                } else if (tlc && !trc && blc && brc) {
                     atlasLookup[i + 1] = atlasIndex + 1;
 
                     atlasLookup[i + 2] = atlasIndex + 2;
@@ -353,7 +353,7 @@ public class WangTile : TileBase {
                     atlasLookup[i + 15] = atlasIndex + 7;
 
                     atlasIndex += 7;
-                } else if (!t && l && r && b) {
+                } else if (!tlc && trc && blc && brc) {
                     atlasLookup[i + 1] = atlasIndex + 1;
 
                     atlasLookup[i + 2] = atlasIndex + 2;
@@ -383,7 +383,7 @@ public class WangTile : TileBase {
                     atlasLookup[i + 15] = atlasIndex + 7;
 
                     atlasIndex += 7;
-                } else if (t && l && r && b) {
+                } else if (tlc && trc && blc && brc) {
                     atlasLookup[i + 1] = atlasIndex + 1;
 
                     atlasLookup[i + 2] = atlasIndex + 2;
