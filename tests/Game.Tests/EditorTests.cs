@@ -112,7 +112,7 @@ public class EditorTests
         Play.Pick("Save");
         string level = GUIUtility.systemCopyBuffer;
         Assert.Equal("The level has been saved to your clipboard.", Scenes.texts.alertMessage.text);
-        Assert.Equal((3 * 16 * 9 * 4 * 2 + 7) / 8 + 2, System.Convert.FromBase64String(level).Length);
+        Assert.Equal((3 * Assets.SCREEN_WIDTH * Assets.SCREEN_HEIGHT * 4 * 2 + 7) / 8 + 2, System.Convert.FromBase64String(level).Length);
         Play.Press("PlaceTile");
 
         Scenes.terrain.SetTile(cells[1], Assets.floor);

@@ -121,8 +121,8 @@ static class Play
     /// <summary>Two rooms side by side, joined by an open cell in the middle row.</summary>
     public static string[] TwoRooms(string[] left, string[] right)
     {
-        string[] rows = new string[9];
-        for (int i = 0; i < 9; i++)
+        string[] rows = new string[Assets.SCREEN_HEIGHT];
+        for (int i = 0; i < Assets.SCREEN_HEIGHT; i++)
         {
             rows[i] = left[i] + right[i];
         }
@@ -135,8 +135,8 @@ static class Play
     /// <summary>A one-room world: rows of 16, top first, walls round the edge.</summary>
     public static string[] Room(params string[] inner)
     {
-        string[] rows = new string[9];
-        rows[0] = rows[8] = new string('#', 16);
+        string[] rows = new string[Assets.SCREEN_HEIGHT];
+        rows[0] = rows[8] = new string('#', Assets.SCREEN_WIDTH);
         for (int i = 0; i < 7; i++)
         {
             rows[i + 1] = "#" + (i < inner.Length ? inner[i] : "").PadRight(14, '.') + "#";
